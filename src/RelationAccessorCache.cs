@@ -4,10 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 
 using TorneTec.Hbc.Data;
-using torneTec.EIF.Container;
 
 namespace torneTec.EIF.Tools.Base
 {
+    using torneTec.EIF.Container;
     // Cache management with default object
     /// <summary>
     /// Provides cache function for RelationAccessor

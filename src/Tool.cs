@@ -4,10 +4,10 @@ using System.Linq;
 
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using TorneTec.Hbc.Data;
-using torneTec.EIF.Container;
 
 namespace torneTec.EIF.Tools.Base
 {
+    using torneTec.EIF.Container;
     /// <summary>
     /// DataModel Tool
     /// </summary>

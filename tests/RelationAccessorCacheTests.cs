@@ -1,0 +1,65 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+using torneTec.EIF.Container;
+using torneTec.EIF.Tools.Base;
+using TorneTec.Hbc.Data;
+using Xunit;
+
+public class RelationAccessorCacheTests
+{
+    private int Runs;
+
+    private IRelationAccessor Generate(String Name, IList Args)
+    {
+        Runs++;
+        return new RelationAccessor();
+    }
+
+    [Fact]
+    public void J5_CachesByNameAndByArgumentList()
+    {
+        IRelationAccessor ByName = RelationAccessorCache.CacheAsDefaultObject("J5.Name", new List<Object>(), 0, Generate);
+        Assert.Same(ByName, RelationAccessorCache.CacheAsDefaultObject("J5.Name", new List<Object>(), 0, Generate));
+        Assert.Equal(1, Runs);
+
+        var Args = new List<Object> { "part", 7 };
+        IRelationAccessor ByArgs = RelationAccessorCache.CacheByArgumentObject("J5.Args", Args, 0, Generate);
+        Assert.Same(ByArgs, RelationAccessorCache.CacheByArgumentObject("J5.Args", Args, 0, Generate));
+        Assert.NotSame(ByName, ByArgs);
+        Assert.Equal(2, Runs);
+
+        Assert.NotSame(ByArgs, RelationAccessorCache.CacheByArgumentObject("J5.Args", new List<Object> { "part", 7 }, 0, Generate));
+        Assert.Equal(3, Runs);
+    }
+
+    [Fact]
+    public void J5_GeneratorNullIsReturnedAndNotCached()
+    {
+        Func<String, IList, IRelationAccessor> Null = (Name, Args) => { Runs++; return null; };
+        var ArgsList = new List<Object> { "x" };
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.Null(RelationAccessorCache.CacheByArgumentObject("J5.Null", new List<Object>(), 0, Null));
+            Assert.Null(RelationAccessorCache.CacheByArgumentObject("J5.Null", ArgsList, 0, Null));
+        }
+        Assert.Equal(4, Runs);
+    }
+
+    [Fact]
+    public void J6_DisposedContainerDropsOnlyItsEntries()
+    {
+        Container Disposed = new Container(), Kept = new Container();
+        var DisposedArgs = new List<Object> { Disposed };
+        var KeptArgs = new List<Object> { Kept };
+        IRelationAccessor First = RelationAccessorCache.CacheByArgumentObject("J6", DisposedArgs, 0, Generate);
+        IRelationAccessor KeptEntry = RelationAccessorCache.CacheByArgumentObject("J6", KeptArgs, 0, Generate);
+
+        Disposed.Dispose();
+
+        Assert.NotSame(First, RelationAccessorCache.CacheByArgumentObject("J6", DisposedArgs, 0, Generate));
+        Assert.Same(KeptEntry, RelationAccessorCache.CacheByArgumentObject("J6", KeptArgs, 0, Generate));
+        Assert.Equal(3, Runs);
+    }
+}
