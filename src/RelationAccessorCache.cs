@@ -186,6 +186,11 @@ namespace torneTec.EIF.Tools.Base
             {
                 return null;
             }
+            // Once the name holds CacheLimit entries, further accessors are returned but not cached.
+            if ((NameArgsToRelationAccessorMap.ContainsKey(name) ? NameArgsToRelationAccessorMap[name].Count : 0) >= CacheLimit)
+            {
+                return RelationAccessor;
+            }
             Int32 ID = GetNextFreeID();
             if (ID < 0)
             {
@@ -196,7 +201,6 @@ namespace torneTec.EIF.Tools.Base
             {
                 NameArgsToRelationAccessorMap.Add(name, new Dictionary<Object, Int32>());
             }
-            // CacheLimit is not used anywhere in this method.
             NameArgsToRelationAccessorMap[name].Add(Args, ID);
 
             IList<Int32> InstanceMapIDList;

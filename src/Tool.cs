@@ -248,10 +248,8 @@ namespace torneTec.EIF.Tools.Base
             /// <returns>Hash code</returns>
             public override int GetHashCode(IObjectBase obj)
             {
-                // The hash is the object's own hash, not one built from the address, so hash-based
-                // sets and dictionaries using this comparer only match the same instance and not
-                // other objects with the same address.
-                return obj.GetHashCode();
+                // The hash is built from the address, so objects with the same address share it.
+                return Tool.iDatAddress.GetValue(obj).GetHashCode();
             }      
         }
 
@@ -290,7 +288,7 @@ namespace torneTec.EIF.Tools.Base
             /// <returns>Hash code</returns>
             public override int GetHashCode(IObjectBase obj)
             {
-                return obj.GetHashCode();
+                return (Tool.iDatAddress.GetValue(obj) ^ Tool.iDatLength.GetValue(obj)).GetHashCode();
             }      
         }
 
@@ -334,7 +332,8 @@ namespace torneTec.EIF.Tools.Base
             /// <returns>Hash code</returns>
             public override int GetHashCode(IObjectBase obj)
             {
-                return obj.GetHashCode();
+                // Equal ranges may differ in every field, so only a constant hash agrees with Equals.
+                return 0;
             }      
         }
 
@@ -378,7 +377,8 @@ namespace torneTec.EIF.Tools.Base
             /// <returns>Hash code</returns>
             public override int GetHashCode(IObjectBase obj)
             {
-                return obj.GetHashCode();
+                // Equal ranges may differ in every field, so only a constant hash agrees with Equals.
+                return 0;
             }      
         }
 
@@ -498,13 +498,13 @@ namespace torneTec.EIF.Tools.Base
                     return 0;
                 }
 
-                // The range that strictly starts earlier and fully contains the other is ordered
-                // after it, so [0x100,0x1FF] against [0x120,0x130] gives 1.
-                if (x_Address <  y_Address && x_AddressE >= y_AddressE)
+                // The range that fully contains the other, ends included, is ordered after it, so
+                // [0x100,0x1FF] against [0x120,0x130] or [0x100,0x17F] gives 1.
+                if (x_Address <= y_Address && x_AddressE >= y_AddressE)
                 {
                     return 1;
                 }
-                if (y_Address <  x_Address && y_AddressE >= x_AddressE)
+                if (y_Address <= x_Address && y_AddressE >= x_AddressE)
                 {
                     return -1;
                 }              

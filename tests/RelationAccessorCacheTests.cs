@@ -25,13 +25,21 @@ public class RelationAccessorCacheTests
         Assert.Equal(1, Runs);
 
         var Args = new List<Object> { "part", 7 };
-        IRelationAccessor ByArgs = RelationAccessorCache.CacheByArgumentObject("J5.Args", Args, 0, Generate);
-        Assert.Same(ByArgs, RelationAccessorCache.CacheByArgumentObject("J5.Args", Args, 0, Generate));
+        IRelationAccessor ByArgs = RelationAccessorCache.CacheByArgumentObject("J5.Args", Args, 10, Generate);
+        Assert.Same(ByArgs, RelationAccessorCache.CacheByArgumentObject("J5.Args", Args, 10, Generate));
         Assert.NotSame(ByName, ByArgs);
         Assert.Equal(2, Runs);
 
-        Assert.NotSame(ByArgs, RelationAccessorCache.CacheByArgumentObject("J5.Args", new List<Object> { "part", 7 }, 0, Generate));
+        Assert.NotSame(ByArgs, RelationAccessorCache.CacheByArgumentObject("J5.Args", new List<Object> { "part", 7 }, 10, Generate));
         Assert.Equal(3, Runs);
+
+        var Kept = new List<Object> { "kept" };
+        RelationAccessorCache.CacheByArgumentObject("J5.Limit", Kept, 1, Generate);
+        var OverLimit = new List<Object> { "over" };
+        Assert.NotSame(RelationAccessorCache.CacheByArgumentObject("J5.Limit", OverLimit, 1, Generate),
+                       RelationAccessorCache.CacheByArgumentObject("J5.Limit", OverLimit, 1, Generate));
+        RelationAccessorCache.CacheByArgumentObject("J5.Limit", Kept, 1, Generate);
+        Assert.Equal(6, Runs);
     }
 
     [Fact]
@@ -53,13 +61,13 @@ public class RelationAccessorCacheTests
         Container Disposed = new Container(), Kept = new Container();
         var DisposedArgs = new List<Object> { Disposed };
         var KeptArgs = new List<Object> { Kept };
-        IRelationAccessor First = RelationAccessorCache.CacheByArgumentObject("J6", DisposedArgs, 0, Generate);
-        IRelationAccessor KeptEntry = RelationAccessorCache.CacheByArgumentObject("J6", KeptArgs, 0, Generate);
+        IRelationAccessor First = RelationAccessorCache.CacheByArgumentObject("J6", DisposedArgs, 10, Generate);
+        IRelationAccessor KeptEntry = RelationAccessorCache.CacheByArgumentObject("J6", KeptArgs, 10, Generate);
 
         Disposed.Dispose();
 
-        Assert.NotSame(First, RelationAccessorCache.CacheByArgumentObject("J6", DisposedArgs, 0, Generate));
-        Assert.Same(KeptEntry, RelationAccessorCache.CacheByArgumentObject("J6", KeptArgs, 0, Generate));
+        Assert.NotSame(First, RelationAccessorCache.CacheByArgumentObject("J6", DisposedArgs, 10, Generate));
+        Assert.Same(KeptEntry, RelationAccessorCache.CacheByArgumentObject("J6", KeptArgs, 10, Generate));
         Assert.Equal(3, Runs);
     }
 }

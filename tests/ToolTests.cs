@@ -97,6 +97,12 @@ public class ToolTests
         Assert.False(Tool.iEqualityComparerSegmentableTouching.Equals(A, Apart));
         Assert.True(Tool.iEqualityComparerSegmentableOverlaying.Equals(Nested, A));
         Assert.False(Tool.iEqualityComparerSegmentableOverlaying.Equals(A, Touching));
+
+        foreach (IEqualityComparer<IObjectBase> Comparer in new[] { Tool.iEqualityComparerAddressable, Tool.iEqualityComparerSegmentable,
+                                                                    Tool.iEqualityComparerSegmentableTouching, Tool.iEqualityComparerSegmentableOverlaying })
+        {
+            Assert.Single(new HashSet<IObjectBase>(new[] { A, Same }, Comparer));
+        }
     }
 
     [Fact]
@@ -115,6 +121,8 @@ public class ToolTests
 
         Assert.Equal(1, Tool.iComparerSegmentableOverlaying.Compare(A, Nested));
         Assert.Equal(-1, Tool.iComparerSegmentableOverlaying.Compare(Nested, A));
+        Assert.Equal(1, Tool.iComparerSegmentableOverlaying.Compare(A, Range(0x100, 0x17F)));
+        Assert.Equal(-1, Tool.iComparerSegmentableOverlaying.Compare(Range(0x100, 0x17F), A));
         Assert.Equal(0, Tool.iComparerSegmentableOverlaying.Compare(A, Range(0x100, 0x1FF)));
     }
 
