@@ -47,7 +47,7 @@ namespace torneTec.EIF.Tools.Base
             iEqualityComparerAddressable = new EqualityComparerAddressable(this);
             iEqualityComparerSegmentable = new EqualityComparerSegmentable(this);
             iEqualityComparerSegmentableTouching = new EqualityComparerSegmentableTouching(this);
-            iEqualityComparerSegmentableOverlaying = new EqualityComparerSegmentableOverlaping(this); 
+            iEqualityComparerSegmentableOverlaying = new EqualityComparerSegmentableOverlaying(this); 
 
             iComparerAddressable = new ComparerAddressable(this);
             iComparerSegmentableTouching = new ComparerSegmentableTouching(this);
@@ -295,14 +295,14 @@ namespace torneTec.EIF.Tools.Base
         /// <summary>
         /// EqualityComparer interface for segmentable IObjectBase interface
         /// </summary>
-        private class EqualityComparerSegmentableOverlaping : EqualityComparer<IObjectBase>
+        private class EqualityComparerSegmentableOverlaying : EqualityComparer<IObjectBase>
         {
             protected Tool    Tool;
             /// <summary>
             /// Constructor
             /// </summary>
             /// <param name="Tool">Tool interface</param>
-            public EqualityComparerSegmentableOverlaping(Tool Tool)
+            public EqualityComparerSegmentableOverlaying(Tool Tool)
             {
                 this.Tool = Tool;
             }
