@@ -8,13 +8,13 @@ using torneTec.EIF.Container;
 using torneTec.EIF.Tools.Base;
 using TorneTec.Hbc.Data;
 
-// J1: open a tool on a model whose handle also holds a "DataKernel" Access.
+// Open a tool on a model whose handle also holds a "DataKernel" Access.
 Access DataKernel = new Access();
 Container Handle = new Container();
 Handle.Add("Access", typeof(Access), new Access());
 Handle.Add("DataKernel", typeof(Access), DataKernel);
 Tool Tool = new Tool(Handle, new Container());
-Console.WriteLine("J1 BaseAccess is the DataKernel: " + (Tool.BaseAccess == DataKernel));
+Console.WriteLine("BaseAccess is the DataKernel: " + (Tool.BaseAccess == DataKernel));
 
 IObjectBase Range(String Name, UInt64 Address, UInt64 AddressEnd)
 {
@@ -32,39 +32,39 @@ IObjectBase Touching = Range("Touching", 0x1FF, 0x280), Partly = Range("Partly",
 IObjectBase Apart = Range("Apart", 0x400, 0x4FF);
 List<IObjectBase> All = new List<IObjectBase> { Apart, Partly, Touching, Inner, Outer };
 
-// J4: order.
+// Order.
 All.Sort(Tool.iComparerAddressable);
-Console.WriteLine("J4 sorted by address: " + Names(All));
-Console.WriteLine("J4 touching compare Outer/Touching: " + Tool.iComparerSegmentableTouching.Compare(Outer, Touching));
-Console.WriteLine("J4 touching compare Outer/Apart: " + Tool.iComparerSegmentableTouching.Compare(Outer, Apart));
-Console.WriteLine("J4 overlaying compare Outer/Inner: " + Tool.iComparerSegmentableOverlaying.Compare(Outer, Inner));
+Console.WriteLine("Sorted by address: " + Names(All));
+Console.WriteLine("Touching compare Outer/Touching: " + Tool.iComparerSegmentableTouching.Compare(Outer, Touching));
+Console.WriteLine("Touching compare Outer/Apart: " + Tool.iComparerSegmentableTouching.Compare(Outer, Apart));
+Console.WriteLine("Overlaying compare Outer/Inner: " + Tool.iComparerSegmentableOverlaying.Compare(Outer, Inner));
 try
 {
     Tool.iComparerSegmentableOverlaying.Compare(Outer, Partly);
 }
 catch (Tool.NotTouchingException Exception)
 {
-    Console.WriteLine("J4 overlaying compare Outer/Partly: " + Exception.Message);
+    Console.WriteLine("Overlaying compare Outer/Partly: " + Exception.Message);
 }
 
-// J3: equality, on a nested and a touching pair.
+// Equality, on a nested and a touching pair.
 foreach (var Pair in new[] { (Outer, Inner), (Outer, Touching) })
 {
-    Console.WriteLine("J3 " + Names(new[] { Pair.Item1, Pair.Item2 }) +
+    Console.WriteLine(Names(new[] { Pair.Item1, Pair.Item2 }) +
         ": addressable " + Tool.iEqualityComparerAddressable.Equals(Pair.Item1, Pair.Item2) +
         ", segmentable " + Tool.iEqualityComparerSegmentable.Equals(Pair.Item1, Pair.Item2) +
         ", touching " + Tool.iEqualityComparerSegmentableTouching.Equals(Pair.Item1, Pair.Item2) +
         ", overlaying " + Tool.iEqualityComparerSegmentableOverlaying.Equals(Pair.Item1, Pair.Item2));
 }
 
-// J2: delete a tree through a relation of parent to children.
+// Delete a tree through a relation of parent to children.
 RelationAccessor Relation = new RelationAccessor();
 Relation.Add(Outer, Inner);
 Relation.Add(Inner, Touching);
 Tool.Delete(new[] { Outer }, Relation);
-Console.WriteLine("J2 deleted: " + String.Join(", ", All.Select(o => Tool.iDatName.GetValue(o) + "=" + Tool.iDatIsDeleted.GetValue(o))));
+Console.WriteLine("Deleted: " + String.Join(", ", All.Select(o => Tool.iDatName.GetValue(o) + "=" + Tool.iDatIsDeleted.GetValue(o))));
 
-// J5 and J6: cache relation accessors, then dispose the Container among the arguments.
+// Cache relation accessors, then dispose the Container among the arguments.
 int Runs = 0;
 IRelationAccessor Generate(String Name, IList Args)
 {
@@ -77,7 +77,7 @@ RelationAccessorCache.CacheAsDefaultObject("Children", new List<Object>(), 0, Ge
 RelationAccessorCache.CacheAsDefaultObject("Children", new List<Object>(), 0, Generate);
 RelationAccessorCache.CacheByArgumentObject("ChildrenOf", Args, 10, Generate);
 RelationAccessorCache.CacheByArgumentObject("ChildrenOf", Args, 10, Generate);
-Console.WriteLine("J5 generator runs after two calls by name and two by arguments: " + Runs);
+Console.WriteLine("Generator runs after two calls by name and two by arguments: " + Runs);
 Session.Dispose();
 RelationAccessorCache.CacheByArgumentObject("ChildrenOf", Args, 10, Generate);
-Console.WriteLine("J6 generator runs after the Container is disposed and called again: " + Runs);
+Console.WriteLine("Generator runs after the Container is disposed and called again: " + Runs);

@@ -28,7 +28,7 @@ public class ToolTests
     }
 
     [Fact]
-    public void J1_OpensTheModelOfTheHandle()
+    public void OpensTheModelOfTheHandle()
     {
         Access Model = new Access();
         Container Handle = new Container();
@@ -49,7 +49,7 @@ public class ToolTests
     [InlineData(new[] { "BaseAccess", "DataKernel" }, "BaseAccess")]
     [InlineData(new[] { "DataKernel" }, "DataKernel")]
     [InlineData(new String[0], null)]
-    public void J1_BaseAccessFallsBackToDataKernelElseNull(String[] Names, String Expected)
+    public void BaseAccessFallsBackToDataKernelElseNull(String[] Names, String Expected)
     {
         Container Handle = new Container();
         Handle.Add("Access", typeof(Access), new Access());
@@ -64,7 +64,7 @@ public class ToolTests
     }
 
     [Fact]
-    public void J2_DeleteMarksObjectListAndTreeChildrenToo()
+    public void DeleteMarksObjectListAndTreeChildrenToo()
     {
         IObjectBase Single = new DataObject(), ListA = new DataObject(), ListB = new DataObject();
         IObjectBase Root = new DataObject(), Child = new DataObject(), GrandChild = new DataObject(), Other = new DataObject();
@@ -84,7 +84,7 @@ public class ToolTests
     }
 
     [Fact]
-    public void J3_EqualityComparers()
+    public void EqualityComparers()
     {
         IObjectBase A = Range(0x100, 0x1FF), Same = Range(0x100, 0x1FF), Shorter = Range(0x100, 0x17F);
         IObjectBase Nested = Range(0x120, 0x130), Touching = Range(0x1FF, 0x300), Apart = Range(0x200, 0x300);
@@ -106,7 +106,7 @@ public class ToolTests
     }
 
     [Fact]
-    public void J4_ComparersOrderAddressedObjects()
+    public void ComparersOrderAddressedObjects()
     {
         IObjectBase A = Range(0x100, 0x1FF), Nested = Range(0x120, 0x130);
         IObjectBase Touching = Range(0x1FF, 0x300), Apart = Range(0x200, 0x300);
@@ -127,7 +127,7 @@ public class ToolTests
     }
 
     [Fact]
-    public void J4_OverlayingComparerThrowsOnPartlyOverlappingRanges()
+    public void OverlayingComparerThrowsOnPartlyOverlappingRanges()
     {
         IObjectBase A = Range(0x100, 0x1FF), Partly = Range(0x180, 0x280);
         Assert.Throws<Tool.NotTouchingException>(() => Tool.iComparerSegmentableOverlaying.Compare(A, Partly));
